@@ -66,8 +66,8 @@ namespace PhotoCatcher
 		/// <summary>
 		/// Google画像 クラス
 		/// </summary>
-		PhotoCatcher.Searcher.IWebImage google =
-            new PhotoCatcher.Search.GoogleImage();
+		PhotoCatcher.AutoDownloader.IWebImageDL google =
+            new PhotoCatcher.AutoDownloader.AutoSearcher(new string[] { "all" }, new string[] { "Jpeg", "Gif", "Png", "Bmp", "Tiff" });
             
 		#region フォーム
 
@@ -590,7 +590,7 @@ namespace PhotoCatcher
                 {
                     // Thumbnail index equals the webImages index, because adding() stores an entry
                     // only when its thumbnail is added.
-                    PhotoCatcher.Searcher.WebImage wi = (PhotoCatcher.Searcher.WebImage)webImages[thumbViewer1.SelectedIndex];
+                    PhotoCatcher.AutoDownloader.WebImageDL wi = (PhotoCatcher.AutoDownloader.WebImageDL)webImages[thumbViewer1.SelectedIndex];
                     System.Console.WriteLine("WebPage:" + wi.DetailPageURL);
                     System.Diagnostics.Process.Start("http://" + wi.DetailPageURL);
                 }
@@ -665,7 +665,7 @@ namespace PhotoCatcher
 				{
 					// GetImages yields one page of results, and MoveNext moves to the next page;
 					// the loop ends when no page is left or stop is pressed.
-					foreach (PhotoCatcher.Searcher.WebImage wi in google.GetImages(keywordquery))
+					foreach (PhotoCatcher.AutoDownloader.WebImageDL wi in google.GetImages(keywordquery))
 					{
 						if(working == false){break;}
 
@@ -777,7 +777,7 @@ namespace PhotoCatcher
 			PhotoCatcher.Downloader.DownloadToLocal downloadToLocal = new PhotoCatcher.Downloader.DownloadToLocal();
 			if (thumbViewer1.SelectedIndex != -1)
 			{
-				PhotoCatcher.Searcher.WebImage wi = (PhotoCatcher.Searcher.WebImage)webImages[thumbViewer1.SelectedIndex];
+				PhotoCatcher.AutoDownloader.WebImageDL wi = (PhotoCatcher.AutoDownloader.WebImageDL)webImages[thumbViewer1.SelectedIndex];
 				downloadToLocal.DownloadToFile(wi.LargeImageURL,downloadPass);		
 				writeLabelStatus(1);
 			}
@@ -815,7 +815,7 @@ namespace PhotoCatcher
 				if (countdlSuspend <= countloop)//リジュームDLで表示されている画像を取り込むのを防ぐには
 				{
 					System.Console.WriteLine("countdl:" + countdl+ "-<1>-countdlSuspend:" + countdlSuspend);
-					PhotoCatcher.Searcher.WebImage wi = (PhotoCatcher.Searcher.WebImage)webImages[i];
+					PhotoCatcher.AutoDownloader.WebImageDL wi = (PhotoCatcher.AutoDownloader.WebImageDL)webImages[i];
 					downloadToLocal.DownloadToFile(wi.LargeImageURL,downloadPass);
 					countdl++;
 				}
@@ -1029,5 +1029,7 @@ namespace PhotoCatcher
         /// thread and the timer both read it.
         /// </summary>
         public static int actionState = -1;
+
+        public enum ActionState { ActionEnd = -1 }
 	}
 }
