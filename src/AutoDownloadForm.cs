@@ -40,7 +40,7 @@ namespace PhotoCatcher
 			//最後に検索したキーワード
 			if (Form1.getkeyword() != null && Form1.getkeyword() != "")
 			{
-				dataGridViewKeyword.Rows.Add(new object[] { Form1.getkeyword(), 0, 0 });
+				dataGridViewKeyword.Rows.Add(Form1.getkeyword());
 			}
 		}
 
@@ -234,6 +234,7 @@ namespace PhotoCatcher
 				"large",
 				"xlarge",
 				"xxlarge"});
+			this.checkedListBoxSize.ColumnWidth = 70;
 			this.checkedListBoxSize.MultiColumn = true;
 			this.checkedListBoxSize.Name = "checkedListBoxSize";
 			this.checkedListBoxSize.TabIndex = 0;
@@ -258,6 +259,7 @@ namespace PhotoCatcher
 				"Png",
 				"Bmp",
 				"Tiff"});
+			this.checkedListBoxExtension.ColumnWidth = 70;
 			this.checkedListBoxExtension.MultiColumn = true;
 			this.checkedListBoxExtension.Name = "checkedListBoxExtension";
 			this.checkedListBoxExtension.TabIndex = 0;
