@@ -55,6 +55,7 @@ def load_catalog():
 
 
 CATALOG = load_catalog()
+BY_ID = {it['id']: it for it in CATALOG}
 
 
 def record(item):
@@ -89,20 +90,19 @@ def result_page(query):
 class Handler(BaseHTTPRequestHandler):
     def do_GET(self):
         url = urllib.parse.urlsplit(self.path)
-        by_id = {it['id']: it for it in CATALOG}
         body, kind = None, 'text/html; charset=Shift_JIS'
         if url.path == '/images':
             body = result_page(url.query)
         elif url.path == '/thumb':
-            item = by_id.get(urllib.parse.parse_qs(url.query).get('q', [''])[0][4:].split('http')[0])
+            item = BY_ID.get(urllib.parse.parse_qs(url.query).get('q', [''])[0][4:].split('http')[0])
             if item:
                 body, kind = self.read_file('thumbs', os.path.splitext(item['name'])[0] + '.jpg'), 'image/jpeg'
         elif url.path.startswith('/image/'):
             name = os.path.basename(url.path)
             if name in (it['name'] for it in CATALOG):
                 body, kind = self.read_file('', name), TYPES[os.path.splitext(name)[1]]
-        elif url.path.startswith('/page/') and os.path.basename(url.path) in by_id:
-            item = by_id[os.path.basename(url.path)]
+        elif url.path.startswith('/page/') and os.path.basename(url.path) in BY_ID:
+            item = BY_ID[os.path.basename(url.path)]
             body = ('<html><body><img src="/image/%s"><p>%s</p></body></html>\n'
                     % (item['name'], ' '.join(item['tags']))).encode('shift_jis')
         if body is None:
