@@ -784,6 +784,8 @@ namespace PhotoCatcher
 			else
 			{
 				displayMessageDialog(3);
+				// Nothing was downloaded: back to the stopped state, so the timer ends this run and DL works again.
+				actionState = 1;
 			}
 		}
 
@@ -900,8 +902,9 @@ namespace PhotoCatcher
                             break;
 
                         case 3:
-                            // Once all framed images are counted, the download is finished.
-                            if (countdl == thumbViewer1.FrameImageListCount())
+                            // Once all framed images are counted (none for a single image) and the
+                            // download thread has ended, the download is finished.
+                            if (countdl == thumbViewer1.FrameImageListCount() && !download.IsAlive)
                             {
                                 writeLabelStatus(1);
                             }

@@ -37,10 +37,10 @@ namespace PhotoCatcher.Tests
             Stand.Call(Bar, "OnButtonClick", new ToolBarButtonClickEventArgs(Bar.Buttons[button]));
         }
 
-        void Search(string keyword)
+        void Search(string keyword, string into = null)
         {
             Stand.Field<TextBox>(form, "textBoxKeyword").Text = keyword;
-            Stand.AnswerSetting(folder);
+            Stand.AnswerSetting(into ?? folder);
             Press(0);
             Stand.WaitFor(() => !Stand.Field<bool>(form, "working"));
         }
@@ -166,6 +166,27 @@ namespace PhotoCatcher.Tests
             Press(3);
             Stand.WaitFor(() => Status.Contains("終了しました"));
             Assert.Equal(new[] { "cat02.bmp" }, Directory.GetFiles(folder).Select(Path.GetFileName));
+        }
+
+        [Fact]
+        public void DownloadAnswersNoSelectionThenSavesIntoTheFallbackFolder()
+        {
+            typeof(Form1).GetField("MyPicturePass", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, folder);
+            Search("cat");
+            Press(1);
+            Stand.AnswerMessage();
+            Press(3);
+            Stand.WaitFor(() => Status.Contains("停止しました"));
+            Assert.Equal("ダウンロードする画像が選択されているか確認して下さい", Stand.Message);
+
+            Search("cat", "/proc/none");
+            Press(1);
+            ClickThumbnail(1);
+            Stand.AnswerMessage();
+            Press(3);
+            Stand.WaitFor(() => Status.Contains("終了しました"));
+            Assert.StartsWith("DownLoadフォルダ:", Stand.Message);
+            Assert.Equal(new[] { "cat02.bmp" }, Directory.GetFiles(Path.Combine(folder, DateTime.Now.ToString("yyyy_MM_dd"))).Select(Path.GetFileName));
         }
 
         [Fact]
