@@ -70,6 +70,7 @@ namespace PhotoCatcher
 
 			SettingForm settingForm = new SettingForm();
 			settingForm.ShowDialog();
+			settingForm.Dispose();
 			if (settingForm.CancelFlag == true)
 			{
 				return;

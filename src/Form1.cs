@@ -52,6 +52,7 @@ namespace PhotoCatcher
 		private static string MyPicturePass;	    //MyPicturesフォルダのPath
 		private string appName = "Photo Catcher";	//アプリケーション名
 		private System.Threading.Thread download;	//ダウンロードスレッド
+		private System.Threading.Thread oThread;	//検索スレッド
 		private AutoDownloadForm autoDownloadForm;  //一括DL用
 		private int countdl;                        //一括DL用
 		private int countdlSuspend;                 //一括DL用
@@ -377,7 +378,7 @@ namespace PhotoCatcher
 			textBoxKeyword.MaxLength=20;
 
 			//スペシャルフォルダのMyPicturesのパスを取得
-			MyPicturePass = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\My Pictures";
+			MyPicturePass = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures);
 		}
 
 		/// <summary>
@@ -424,7 +425,7 @@ namespace PhotoCatcher
                 {
                     case -1:	displayMessageDialog(4);	return; //検索を開始して下さい
                     // These actions are refused while actionState is 0, which stays set until stop
-                    // or a finished download changes it.
+                    // or a finished download changes it to 1.
                     case 0:		displayMessageDialog(1);	return; //まだ検索中です
                     case 3:     displayMessageDialog(0);    return;  //ダウンロード中です。
                     default:    this.AllSelectBotton_click();break;  //画像を全て選択
@@ -482,6 +483,14 @@ namespace PhotoCatcher
 		/// </summary>
 		private void startWorker()
 		{
+			// A new search waits until the previous search thread has ended, or both would fill the
+			// list and the viewer.
+			if (oThread != null && oThread.IsAlive)
+			{
+				displayMessageDialog(1);
+				return;
+			}
+
 			//入力ボックスからキーワードを取得
 			keywordquery = textBoxKeyword.Text;
 			System.Console.WriteLine("検索キーワード:"+keywordquery);
@@ -511,6 +520,7 @@ namespace PhotoCatcher
 
 			SettingForm settingForm = new SettingForm();//SettingForm   
 			settingForm.ShowDialog();
+			settingForm.Dispose();
 
 			// On cancel the old results are already cleared, so the viewer stays empty.
 			if (settingForm.CancelFlag == true)
@@ -520,7 +530,7 @@ namespace PhotoCatcher
 
 			// The search runs off the UI thread, and each thumbnail is marshalled back through
 			// Invoke.
-			Thread oThread = new Thread(new ThreadStart(this.adding));
+			oThread = new Thread(new ThreadStart(this.adding));
 			oThread.Name ="AddImage";
 			oThread.IsBackground = true;
 			oThread.Start();
@@ -755,7 +765,8 @@ namespace PhotoCatcher
 			{   
 				webClient = new WebClient();
 				stream = webClient.OpenRead(url);
-				img = System.Drawing.Image.FromStream(stream);
+				// A copy, because an image read from a stream needs that stream open while it lives.
+				using (Image loaded = System.Drawing.Image.FromStream(stream)) img = new Bitmap(loaded);
                     
 			}
 			catch
@@ -843,6 +854,8 @@ namespace PhotoCatcher
 		{
 			if(e.KeyCode == Keys.Return && e.Control == false)
 			{
+				// Refused during a download, like the search button, since a search clears webImages.
+				if (actionState == 3) { displayMessageDialog(0); return; }
 				this.startWorker();
 			}
 			else if(e.KeyCode == Keys.Escape && e.Control == false)
@@ -921,10 +934,10 @@ namespace PhotoCatcher
 
 				//終了宣言
 				case 1: 					       
-                    // Resets counters and sets state 0, so the next download starts from the first
-                    // image.
+                    // Resets counters and sets the stopped state 1, so ALL and DL work again and the
+                    // next download starts from the first image.
                     download.Abort();
-                    actionState = 0;
+                    actionState = 1;
                     countdlSuspend = 0;
 				    countdl = 0;
                     timer1.Enabled = false;
@@ -1028,8 +1041,8 @@ namespace PhotoCatcher
 
         /// <summary>
         /// actionState holds -1 until the first search, 0 once the search button is pressed, 1
-        /// after stop, and 3 while a download runs. It is static and public because the download
-        /// thread and the timer both read it.
+        /// after stop or a finished download, and 3 while a download runs. It is static and public
+        /// because the download thread and the timer both read it.
         /// </summary>
         public static int actionState = -1;
 

@@ -120,14 +120,15 @@ namespace PhotoCatcher.AutoDownloader
             int ei;
             int sepLen = sep.Length;
             ArrayList ret = new ArrayList();
-            // Skips the first piece on purpose. The text before the first separator, and after the
-            // last one, is never added. So "aXbXc" split on "X" yields only "b", and an input with
-            // fewer than two separators yields an empty list.
+            // Skips the first piece on purpose: the text before the first separator is never added,
+            // and the text after the last one is. So "aXbXc" split on "X" yields "b" and "c", and an
+            // input with no separator yields an empty list.
             for (si = 0; (ei = s.IndexOf(sep, si)) != -1; si = ei + sepLen)
             {
                 if (si == 0) continue;
                 ret.Add(s.Substring(si, ei - si));
             }
+            if (si != 0) ret.Add(s.Substring(si));
             return ret;
         }
 
@@ -281,17 +282,16 @@ namespace PhotoCatcher.AutoDownloader
                 string search_result = "";
                 search_result = readPage(String.Format(url,
                     HttpUtility.UrlEncode(query, sjisEnc), currentPage * 20));
-                // Each hit's record sits between two "dyn.Img" markers. Because dividedString
-                // drops the first and last pieces, the final record on the page is never parsed.
+                // Each hit's record follows a "dyn.Img" marker; the last one runs to the end of
+                // the page.
                 foreach (string s in dividedString(search_result, "dyn.Img"))
                 {
                     string[] element = new string[14];
+                    count = 0;
                     foreach (string dsi in dividedString(s, "\",\""))
                     {
-                        // count is declared outside both loops and is not reset per record. It
-                        // goes back to zero only after field 13 is stored. A record with fewer
-                        // than 14 fields therefore shifts the field numbers of the records after
-                        // it.
+                        // count is reset at each record, so a record with fewer than 14 fields
+                        // does not shift the field numbers of the records after it.
                         switch (count)
                         {
                             case 1:
@@ -339,8 +339,8 @@ namespace PhotoCatcher.AutoDownloader
                     comment = element[10];
 
                     // Only hits whose full-size address matches one of the chosen file types are
-                    // kept. A null address here would throw inside matchingExtensions.
-                    if (matchingExtensions(largeURL))
+                    // kept. A record too short to fill field 2 has no address and is skipped.
+                    if (largeURL != null && matchingExtensions(largeURL))
                     {
 
                         ret.Add(new WebImageDL(thumbnailURL,

@@ -106,7 +106,8 @@ namespace PhotoCatcher.Downloader
             {
                 client = new WebClient();
                 imageStream = client.OpenRead(url);
-                image = Image.FromStream(imageStream);
+                // A copy, because an image read from a stream needs that stream open while it lives.
+                using (Image loaded = Image.FromStream(imageStream)) image = new Bitmap(loaded);
             }
             catch
             {
@@ -116,9 +117,10 @@ namespace PhotoCatcher.Downloader
                     // again. For example, "a+b%20c" becomes "a%252Bb%2520c".
                     url = url.Replace("%", "%25");
                     url = url.Replace("+", "%252B");
-                    // The same WebClient is reused for the retry.
+                    // The same WebClient is reused for the retry, once the first response is closed.
+                    if (imageStream != null) imageStream.Close();
                     imageStream = client.OpenRead(url);
-                    image = Image.FromStream(imageStream);
+                    using (Image loaded = Image.FromStream(imageStream)) image = new Bitmap(loaded);
                 }
                 catch (Exception ex)
                 {

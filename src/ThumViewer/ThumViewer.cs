@@ -20,6 +20,7 @@ namespace PhotoCatcher.ThumViewer
 
         private int keyStatus;
         private int thumbSize;
+        private int thumbSizeSet;   // the size asked for; thumbSize is shrunk from it to fit a cell
         private int cols, rows;
         private int gridSize;
         private int selectedIndex;
@@ -51,7 +52,7 @@ namespace PhotoCatcher.ThumViewer
             BackColor = SystemColors.Window;
             framePen  = new Pen(SystemColors.Highlight, 2);
 
-            thumbSize = 64;
+            thumbSize = thumbSizeSet = 64;
             selectedIndex = -1;
             updateRowsCols();
         }
@@ -144,6 +145,7 @@ namespace PhotoCatcher.ThumViewer
                 return;
 
             // 横に並べる数を 横幅 / (thumbSize + 20) で求める
+            thumbSize = thumbSizeSet;
             cols = ClientSize.Width / (thumbSize + 20);
             if (cols == 0)
                 cols = 1;
@@ -172,7 +174,7 @@ namespace PhotoCatcher.ThumViewer
         {
             get { return thumbSize; }
             set { 
-                thumbSize = value;
+                thumbSize = thumbSizeSet = value;
                 // With no images the size is only stored. Layout follows on the next Add or
                 // resize.
                 if (images.Count == 0) return;
@@ -184,11 +186,12 @@ namespace PhotoCatcher.ThumViewer
 
         public void Clear()
         {
-            // The thumbnails were created by Add and belong to this control. FrameImageList is
-            // left as it is.
+            // The thumbnails were created by Add and belong to this control. The frames go with
+            // them, since their indices point into images.
             foreach (Image img in images)
                 img.Dispose();
             this.images.Clear();
+            this.FrameImageList.Clear();
             selectedIndex = -1;
             updateRowsCols();
             Invalidate();
@@ -263,8 +266,8 @@ namespace PhotoCatcher.ThumViewer
             int r = e.X / gridSize;
             int c = (e.Y - AutoScrollPosition.Y) / gridSize;
             int index = c * cols + r;
-            // Clicks below the last thumbnail are ignored.
-            if (index > images.Count - 1) return;
+            // Clicks right of the last column or below the last thumbnail are ignored.
+            if (r >= cols || index > images.Count - 1) return;
 
             if (index != selectedIndex)
             {
@@ -400,8 +403,9 @@ namespace PhotoCatcher.ThumViewer
 
         private void ThumViewer_KeyUp(object sender, KeyEventArgs e)
         {
-            // Releasing any key clears the Ctrl state, not only the Ctrl key.
-            this.keyStatus = (int)CtrlKey.CtrlKeyUp;
+            // Only releasing the Ctrl key clears the Ctrl state.
+            if (e.KeyCode == Keys.ControlKey)
+                this.keyStatus = (int)CtrlKey.CtrlKeyUp;
         }
 
         private void ThumViewer_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
@@ -423,6 +427,9 @@ namespace PhotoCatcher.ThumViewer
                 {
                     components.Dispose();
                 }
+                foreach (Image img in images)
+                    img.Dispose();
+                framePen.Dispose();
             }
             base.Dispose( disposing );
         }

@@ -1,6 +1,10 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
 using PhotoCatcher.AutoDownloader;
 using Xunit;
 
@@ -54,6 +58,39 @@ namespace PhotoCatcher.Tests
             Assert.Equal(5, AllPages(new AutoSearcher(new[] { "icon", "xxlarge" }, AllTypes), "flower").Count);
             Assert.Equal(10, AllPages(new AutoSearcher(new[] { "large" }, AllTypes), "flower").Count);
             Assert.Equal(3, AllPages(new AutoSearcher(new[] { "all", "xlarge" }, AllTypes), "flower").Count);
+        }
+
+        static string Record(string large)
+        {
+            string[] fields = new string[16];
+            fields[3] = large;
+            return "dyn.Img(\"" + string.Join("\",\"", fields) + "\");\n";
+        }
+
+        [Fact]
+        public void ShortRecordIsSkippedAndTheRecordsAroundItAndTheLastAreKept()
+        {
+            string page = "<script>\n" + Record("http://h/a.jpg") + "dyn.Img(\"\",\"x\");\n" + Record("http://h/b.png") + "</script>\n";
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Task.Run(() =>
+            {
+                using (TcpClient client = listener.AcceptTcpClient())
+                using (NetworkStream net = client.GetStream())
+                {
+                    StreamReader request = new StreamReader(net);
+                    while (!string.IsNullOrEmpty(request.ReadLine())) { }
+                    byte[] answer = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Length: " + page.Length + "\r\n\r\n" + page);
+                    net.Write(answer, 0, answer.Length);
+                }
+            });
+            WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
+            try
+            {
+                Assert.Equal(new[] { "http://h/a.jpg", "http://h/b.png" },
+                    new AutoSearcher(new[] { "all" }, AllTypes).GetImages("x").Select(h => h.LargeImageURL));
+            }
+            finally { listener.Stop(); Stand.Start(); }
         }
 
         [Fact]

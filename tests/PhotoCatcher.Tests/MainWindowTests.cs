@@ -42,7 +42,12 @@ namespace PhotoCatcher.Tests
             Stand.Field<TextBox>(form, "textBoxKeyword").Text = keyword;
             Stand.AnswerSetting(into ?? folder);
             Press(0);
-            Stand.WaitFor(() => !Stand.Field<bool>(form, "working"));
+            WaitForSearchEnd();
+        }
+
+        void WaitForSearchEnd()
+        {
+            Stand.WaitFor(() => !Stand.Field<System.Threading.Thread>(form, "oThread").IsAlive);
         }
 
         void ClickThumbnail(int index)
@@ -64,11 +69,22 @@ namespace PhotoCatcher.Tests
         [Fact]
         public void SearchShowsEveryPageOfThumbnailsAndCountsThem()
         {
-            Search("flower");
+            Stand.Field<TextBox>(form, "textBoxKeyword").Text = "flower";
+            Stand.AnswerSetting(folder);
+            Press(0);
+            Stand.WaitFor(() => Found > 0);
+            using (Stand.AnswerSetting(folder)) using (Stand.AnswerMessage()) Press(0);
+            Assert.Equal("検索中です。[停止ボタン]で検索を停止して下さい", Stand.Message);
+            WaitForSearchEnd();
             Assert.Equal(24, Found);
             Assert.Equal(24, Stand.Field<System.Collections.ArrayList>(form, "webImages").Count);
             Assert.StartsWith("検索結果：24 件", Status);
             Assert.Equal(folder, SettingForm.DirPath());
+
+            Size size = form.ClientSize;
+            form.ClientSize = new Size(300, size.Height);
+            form.ClientSize = size;
+            Assert.Equal(128, Viewer.ThumbnailSize);
         }
 
         [Fact]
@@ -99,7 +115,7 @@ namespace PhotoCatcher.Tests
         }
 
         [Fact]
-        public void ToolbarRefusesBeforeSearchWhileSearchingAndWhileDownloading()
+        public void ToolbarAndEnterRefuseBeforeSearchWhileSearchingAndWhileDownloading()
         {
             Stand.AnswerMessage();
             Press(2);
@@ -114,6 +130,9 @@ namespace PhotoCatcher.Tests
             Stand.AnswerMessage();
             Press(0);
             Assert.Equal("ダウンロード中です。[停止ボタン]でDL停止して下さい", Stand.Message);
+            using (Stand.AnswerSetting(null)) using (Stand.AnswerMessage()) Stand.Call(form, "OnKeyDown", new KeyEventArgs(Keys.Return));
+            Assert.Equal("ダウンロード中です。[停止ボタン]でDL停止して下さい", Stand.Message);
+            Assert.Equal(3, Stand.Field<System.Collections.ArrayList>(form, "webImages").Count);
             Form1.actionState = 1;
         }
 
@@ -137,6 +156,9 @@ namespace PhotoCatcher.Tests
 
             Press(2);
             Assert.Equal(new object[] { 0, 1, 2 }, Viewer.FrameImageListGet().ToArray());
+
+            Viewer.Clear();
+            using (Graphics g = Viewer.CreateGraphics()) Stand.Call(Viewer, "OnPaint", new PaintEventArgs(g, Viewer.ClientRectangle));
         }
 
         [Fact]
