@@ -320,7 +320,8 @@ namespace PhotoCatcher.ThumViewer
         {
             int val = 0;
 
-            if (this.keyStatus != (int)CtrlKey.CtrlKeyDown)
+            // While a download (state 3) goes through the frames, they stay as they are.
+            if (this.keyStatus != (int)CtrlKey.CtrlKeyDown || Form1.actionState == 3)
             {
                 return;
             }

@@ -56,6 +56,12 @@ namespace PhotoCatcher.Tests
             Stand.Call(Viewer, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, index * grid + 5, 5, 0));
         }
 
+        void HoldCtrl()
+        {
+            typeof(ThumViewer.ThumViewer).GetField("keyStatus", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .SetValue(Viewer, (int)ThumViewer.ThumViewer.CtrlKey.CtrlKeyDown);
+        }
+
         [Fact]
         public void StartShowsToolbarIconKeywordBoxAndButtons()
         {
@@ -145,8 +151,7 @@ namespace PhotoCatcher.Tests
             Assert.Equal(0, Viewer.SelectedIndex);
             Assert.Equal(0, Viewer.FrameImageListCount());
 
-            typeof(ThumViewer.ThumViewer).GetField("keyStatus", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .SetValue(Viewer, (int)ThumViewer.ThumViewer.CtrlKey.CtrlKeyDown);
+            HoldCtrl();
             ClickThumbnail(1);
             ClickThumbnail(2);
             ClickThumbnail(1);
@@ -169,6 +174,9 @@ namespace PhotoCatcher.Tests
             Press(2);
             Assert.Equal(24, Viewer.FrameImageListCount());
             Press(3);
+            HoldCtrl();
+            ClickThumbnail(0);
+            Assert.Equal(24, Viewer.FrameImageListCount());
             Stand.Pump(700);
             Press(1);
             Stand.WaitFor(() => Status.Contains("停止しました"));
