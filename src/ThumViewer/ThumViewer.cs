@@ -84,13 +84,13 @@ namespace PhotoCatcher.ThumViewer
         // 画像を、指定したエリア内に、中心に収めるように描画する
         private void drawImageCenter(Graphics g, Image image, int x, int y, int w, int h)
         {
-            float rateX = (float)w / (float)image.Width;
-            float rateY = (float)h / (float)image.Height;
+            float rateX = (float)w / image.Width;
+            float rateY = (float)h / image.Height;
             // The smaller ratio makes the whole image fit. For example, 150x100 into 44x44 gives a
             // rate of about 0.293, so it is drawn 44x29 and moved down about 7 px to centre it.
             float rate = Math.Min(rateX, rateY);
-            rateX = (float)image.Width * rate;
-            rateY = (float)image.Height * rate;
+            rateX = image.Width * rate;
+            rateY = image.Height * rate;
             g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.High;
             g.DrawImage(image, x+(w-rateX)/2, y+(h-rateY)/2, rateX, rateY);
         }
@@ -262,12 +262,11 @@ namespace PhotoCatcher.ThumViewer
                 Console.WriteLine("------222-----");
             }
 
-            // Here r holds the column taken from X, and c holds the row taken from Y.
-            int r = e.X / gridSize;
-            int c = (e.Y - AutoScrollPosition.Y) / gridSize;
-            int index = c * cols + r;
+            int c = e.X / gridSize;
+            int r = (e.Y - AutoScrollPosition.Y) / gridSize;
+            int index = r * cols + c;
             // Clicks right of the last column or below the last thumbnail are ignored.
-            if (r >= cols || index > images.Count - 1) return;
+            if (c >= cols || index > images.Count - 1) return;
 
             if (index != selectedIndex)
             {
