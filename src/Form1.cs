@@ -423,7 +423,7 @@ namespace PhotoCatcher
             case 2: //画像全選択
                 switch (actionState)
                 {
-                    case -1:	displayMessageDialog(4);	return; //検索を開始して下さい
+                    case (int)ActionState.ActionEnd:	displayMessageDialog(4);	return; //検索を開始して下さい
                     // These actions are refused while actionState is 0, which stays set until stop
                     // or a finished download changes it to 1.
                     case 0:		displayMessageDialog(1);	return; //まだ検索中です
@@ -435,7 +435,7 @@ namespace PhotoCatcher
             case 3: //画像ダウンロード
                 switch (actionState)
                 {
-                    case -1:	displayMessageDialog(4);	return; //検索を開始して下さい
+                    case (int)ActionState.ActionEnd:	displayMessageDialog(4);	return; //検索を開始して下さい
                     case 0:		displayMessageDialog(1);	return; //まだ検索中です
                     case 3:     displayMessageDialog(0);    return;  //ダウンロード中です。
                     default:
@@ -458,7 +458,7 @@ namespace PhotoCatcher
             case 4: //リンク先のWEBページへJUMP
                 switch (actionState)
                 {
-                    case -1:    displayMessageDialog(4);    return;//検索を開始して下さい
+                    case (int)ActionState.ActionEnd:    displayMessageDialog(4);    return;//検索を開始して下さい
                     default:    this.WebPageBotton_click(); break; //Web Page DL
                 }
                 break;
@@ -466,7 +466,7 @@ namespace PhotoCatcher
             case 5: //DLフォルダを開く
                 switch (actionState)
                 {
-                    case -1:	displayMessageDialog(4);	return; //検索を開始して下さい
+                    case (int)ActionState.ActionEnd:	displayMessageDialog(4);	return; //検索を開始して下さい
                     default:	this.FolderOpenBotton_click(false); break; //FolderOpenボタン
                 }
                 break;
@@ -989,7 +989,7 @@ namespace PhotoCatcher
                 // ignored.
                 string MyaboutFile = "Photo Catcherについて.pdf";
                 string AppPass = System.Windows.Forms.Application.StartupPath;
-                System.Diagnostics.Process pro = System.Diagnostics.Process.Start(AppPass + @"\" + MyaboutFile);
+                System.Diagnostics.Process.Start(AppPass + @"\" + MyaboutFile);
             }
             catch
             {
@@ -1040,11 +1040,11 @@ namespace PhotoCatcher
         #endregion
 
         /// <summary>
-        /// actionState holds -1 until the first search, 0 once the search button is pressed, 1
-        /// after stop or a finished download, and 3 while a download runs. It is static and public
-        /// because the download thread and the timer both read it.
+        /// actionState holds ActionEnd (-1) until the first search, 0 once the search button is
+        /// pressed, 1 after stop or a finished download, and 3 while a download runs. It is static
+        /// and public because the download thread and the timer both read it.
         /// </summary>
-        public static int actionState = -1;
+        public static int actionState = (int)ActionState.ActionEnd;
 
         public enum ActionState { ActionEnd = -1 }
 	}
