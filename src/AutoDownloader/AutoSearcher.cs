@@ -279,8 +279,7 @@ namespace PhotoCatcher.AutoDownloader
             // empty array.
             if (query != "")
             {
-                string search_result = "";
-                search_result = readPage(String.Format(url,
+                string search_result = readPage(String.Format(url,
                     HttpUtility.UrlEncode(query, sjisEnc), currentPage * 20));
                 // Each hit's record follows a "dyn.Img" marker; the last one runs to the end of
                 // the page.

@@ -11,7 +11,6 @@ namespace PhotoCatcher.Downloader
     /// </summary>
     class Downloader
     {
-        #region m
         /// <summary>
         /// These are names for Encoding.GetEncoding, passed as the encoding argument of the string
         /// downloads.
@@ -233,7 +232,5 @@ namespace PhotoCatcher.Downloader
             }
             return html;
         }
-
-        #endregion
     } // class Downloader
 }
