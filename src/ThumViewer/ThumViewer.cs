@@ -217,21 +217,20 @@ namespace PhotoCatcher.ThumViewer
         {
             base.OnPaint(e);
 
-            int startR, endR, startId, endId;
-            Point p = this.AutoScrollPosition;
+            int startR, endR, id;
             // The rows that touch the clip rectangle. With scroll -250, clip Y 0 and gridSize 100,
             // startR is 2.
-            startR = (-p.Y + e.ClipRectangle.Y) / gridSize;
+            startR = (-AutoScrollPosition.Y + e.ClipRectangle.Y) / gridSize;
             endR = (-AutoScrollPosition.Y + e.ClipRectangle.Y + e.ClipRectangle.Height) / gridSize + 1;
 
-            for (startId = startR * cols; startId < Math.Min(endR * cols, images.Count); startId++)
+            for (id = startR * cols; id < Math.Min(endR * cols, images.Count); id++)
             {
-                drawOne(e.Graphics, startId, false);
+                drawOne(e.Graphics, id, false);
             }
-            for (endId = startR * cols; endId < Math.Min(endR * cols, images.Count); endId++)
+            for (id = startR * cols; id < Math.Min(endR * cols, images.Count); id++)
             {
                 // The second pass redraws the same range and frames only selectedIndex.
-                drawOne(e.Graphics, endId, endId == this.selectedIndex);
+                drawOne(e.Graphics, id, id == this.selectedIndex);
             }
 
             // Multi-selected indices are drawn last so their frames sit on top, whatever the clip
